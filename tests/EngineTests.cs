@@ -116,8 +116,8 @@ namespace ElectricfieldEngineTests
             probe.OnElectricChangedEvent += (id, field) => heard.Add(new KeyValuePair<string, Vector3>(id, field));
 
             probe.ChangePosition(new Vector3(1, 0, 0));
+            probe.ChangePosition(new Vector3(1, 0, 0));
             Assert.True(probe.ChangeProperty("{\"x\":0,\"y\":-2,\"z\":0}"));
-            probe.ChangePosition(new Vector3(0, -2, 0));
 
             Assert.Equal(2, heard.Count);
             Assert.Equal(probe.Id, heard[0].Key);
