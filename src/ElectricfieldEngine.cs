@@ -39,6 +39,7 @@ namespace Quadario.Vlab.ElectrofieldEngine
             {
                 components[id].OnDestroy();
                 components.Remove(id);
+                NotifyElectricFieldChange();
                 return true;
             }
             else

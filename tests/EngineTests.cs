@@ -110,7 +110,7 @@ namespace ElectricfieldEngineTests
         [Fact]
         public void Probe_moves_and_reports_each_change_of_its_field()
         {
-            Charge(0, 0, 0, 100);
+            PointChargeComponent charge = Charge(0, 0, 0, 100);
             ElectricProbeComponent probe = Create<ElectricProbeComponent>();
             var heard = new List<KeyValuePair<string, Vector3>>();
             probe.OnElectricChangedEvent += (id, field) => heard.Add(new KeyValuePair<string, Vector3>(id, field));
@@ -118,15 +118,17 @@ namespace ElectricfieldEngineTests
             probe.ChangePosition(new Vector3(1, 0, 0));
             probe.ChangePosition(new Vector3(1, 0, 0));
             Assert.True(probe.ChangeProperty("{\"x\":0,\"y\":-2,\"z\":0}"));
+            Engine.DestroyComponent(charge.Id);
 
-            Assert.Equal(2, heard.Count);
+            Assert.Equal(3, heard.Count);
             Assert.Equal(probe.Id, heard[0].Key);
             AssertNear(new Vector3(100 * k_pc, 0, 0), heard[0].Value, 1E-04f);
             AssertNear(new Vector3(0, -25 * k_pc, 0), heard[1].Value, 1E-04f);
+            AssertNear(Vector3.zero, heard[2].Value, 1E-04f);
 
             Engine.DestroyComponent(probe.Id);
             Charge(0, -1, 0, 100);
-            Assert.Equal(2, heard.Count);
+            Assert.Equal(3, heard.Count);
         }
 
         [Fact]
