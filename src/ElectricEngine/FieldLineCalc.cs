@@ -60,7 +60,7 @@ namespace Quadario.Vlab.ElectrofieldEngine
                     {
                         break;
                     }
-                    field_vector = funcGetFieldVector(new Vector3(calc_pos.x + dx, calc_pos.y + dy, calc_pos.z + dz));
+                    field_vector = funcGetFieldVector(mid_pos);
                     fm = field_vector.magnitude;
                     dx = dir * field_vector.x / fm * step_distance;
                     dy = dir * field_vector.y / fm * step_distance;
