@@ -122,11 +122,10 @@ namespace Quadario.Vlab.ElectrofieldEngine
             for (int i = 0; i < startPos.Count; i++)
             {
                 //遍历每一个起始点，并保存回调，Wait句柄
-                Vector3 cur_pole = startPos[i];
                 Func<Vector3, int, float, Vector3[]> func = calc.GetFieldLine;
                 callBackList.Add(func);
                 
-                IAsyncResult ar = func.BeginInvoke(cur_pole, maxPoints, stepDistance, null, null);
+                IAsyncResult ar = func.BeginInvoke(startPos[i], maxPoints, stepDistance, null, null);
                 AsyncResults.Add(ar);
                 waitHandles[i] = ar.AsyncWaitHandle;
             }
