@@ -236,17 +236,17 @@ namespace Quadario.Vlab.ElectrofieldEngine
         internal Vector3 GetNearestPole(Vector3 pos)
         {
             Vector3 nearest_pos = Vector3.positiveInfinity;
-            float small = float.MaxValue;
+            float nearest_distance = float.MaxValue;
 
             foreach (var i in components)
             {
                 if (Math.Round(i.Value.Charge.Strength, 12) != 0)
                 {
                     Vector3 center = i.Value.Charge.Position;
-                    float cur_small = Vector3.Distance(center, pos);
-                    if (cur_small < small)
+                    float cur_distance = Vector3.Distance(center, pos);
+                    if (cur_distance < nearest_distance)
                     {
-                        small = cur_small;
+                        nearest_distance = cur_distance;
                         nearest_pos = center;
                     }
                 }
